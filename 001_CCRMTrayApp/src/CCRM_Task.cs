@@ -143,8 +143,9 @@ namespace CCRMTrayApp
 					xml.WriteElementString("DocumentStoreStr", task.DocumentStoreStr);
 					// The element name LastTimeWrite differs from the property name. Read looks
 					// for this same name, so renaming it here would make existing files load the
-					// fallback date. Invariant culture keeps the text parseable on any machine.
-					xml.WriteElementString("LastTimeWrite", task.LastWriteTime.ToString(System.Globalization.CultureInfo.InvariantCulture));
+					// fallback date. The invariant round-trip format keeps the text parseable on any machine
+					// and keeps the fractions of a second that the timer compares.
+					xml.WriteElementString("LastTimeWrite", task.LastWriteTime.ToString("o", System.Globalization.CultureInfo.InvariantCulture));
 
 
 					xml.WriteEndElement();

@@ -201,7 +201,7 @@ namespace CCRMTrayApp
             process.Start();
         }
 
-        private void DoParseCommand(string command)
+        public void DoParseCommand(string command)
         {
             Log("Command recieved: " + command);
             NameValueCollection queryString = HttpUtility.ParseQueryString(command.Split('?')[1]);
