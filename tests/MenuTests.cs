@@ -20,7 +20,6 @@ namespace CCRMTests
         public void SignLinkHandsTheDocumentToTheSignatureProgram()
         {
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OSDStarter.exe"), Path.Combine(Bin, "OSDStarter.exe"));
-            Executable(Path.Combine(Bin, "OSDStarter.exe"));
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(OsdKey))
                 key.SetValue("ProgDir", Bin);
             string received = Path.Combine(Bin, "received.txt");

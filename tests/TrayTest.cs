@@ -69,9 +69,9 @@ namespace CCRMTests
             return Api.Link(Path.GetFileNameWithoutExtension(name), signFile);
         }
 
-        protected static void Executable(string path, string script = null)
+        protected static void Executable(string path, string script)
         {
-            if (script != null) File.WriteAllText(path, "#!/bin/sh\n" + script + "\n");
+            File.WriteAllText(path, "#!/bin/sh\n" + script + "\n");
             Process.Start("chmod", "+x '" + path + "'").WaitForExit();
         }
 
