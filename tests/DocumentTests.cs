@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using CCRMTrayApp;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace CCRMTests
@@ -66,7 +68,20 @@ namespace CCRMTests
         }
 
         [Fact]
-        public void DocumentSavedAndClosedIsUploadedAndItsTaskDropped()
+        public void UnlistedTypeThatCannotBeWrittenFailsInsteadOfRetrying()
+        {
+            string link = Document("Scan.pdf", "pdf v1");
+            Api.Changes["Scan"] = new JObject { ["type"] = "application/pdf" };
+            Assert.NotNull(Form); /* made on this thread */
+            Exception error = null;
+            Thread parse = new Thread(() => error = Record.Exception(() => Form.DoParseCommand(link))) { IsBackground = true };
+            parse.Start();
+
+            Assert.True(parse.Join(10000));
+            Assert.IsType<DirectoryNotFoundException>(error);
+        }
+
+        private CCRMTask SaveAndClose(Action beforeClose = null)
         {
             CCRMTask task = Open("Report.docx", "report v1");
             using (FileStream editor = new FileStream(task.FullFileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
@@ -75,12 +90,31 @@ namespace CCRMTests
                 byte[] saved = Encoding.UTF8.GetBytes("report v2");
                 editor.SetLength(0);
                 editor.Write(saved, 0, saved.Length);
+                beforeClose?.Invoke();
             }
+            return task;
+        }
+
+        [Fact]
+        public void DocumentSavedAndClosedIsUploadedAndItsTaskDropped()
+        {
+            CCRMTask task = SaveAndClose();
 
             Assert.True(Pump(() => !Directory.Exists(Path.GetDirectoryName(task.FullFileName))));
             Assert.Equal("report v2", File.ReadAllText(Path.Combine(Docs, "Report.docx")));
             Assert.Empty(SavedTasks());
             Assert.Contains("File uploaded: Report.docx", Log);
+        }
+
+        [Fact]
+        public void FailedUploadKeepsTheTaskAndItsEditsAndTheTimerGoesOn()
+        {
+            CCRMTask task = SaveAndClose(() => Api.Stop());
+
+            Assert.True(Pump(() => Log.Split(new[] { "Error while handling task: Report.docx, Upload failed: " }, StringSplitOptions.None).Length > 2));
+            Assert.Equal("report v2", File.ReadAllText(task.FullFileName));
+            Assert.Single(SavedTasks());
+            Assert.DoesNotContain("File uploaded", Log);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace CCRMTests
@@ -34,6 +35,14 @@ namespace CCRMTests
             Assert.Contains("Start process; file name: OSDStarter.exe, working directory: " + Bin, Log);
             Assert.Empty(SavedTasks());
             Directory.Delete(Path.GetDirectoryName(path.Substring(0, path.LastIndexOf(' '))), true);
+
+            /* A name with a folder in it still lands in the new temp folder */
+            Api.Changes["Contract"] = new JObject { ["name"] = "Contracts/Contract.docx" };
+            Form.DoParseCommand(Api.Link("Contract", true));
+            Assert.True(Pump(() => File.ReadAllLines(received).Length == 2));
+            path = File.ReadAllLines(received)[1];
+            Assert.Equal(Path.Combine(Path.GetTempPath(), Path.GetFileName(Path.GetDirectoryName(path)), "Contract.docx 7"), path);
+            Directory.Delete(Path.GetDirectoryName(path), true);
         }
 
         [Fact]

@@ -51,7 +51,7 @@ namespace CCRMTrayApp
                         /* Assume it hasn't been created so do so now */
                         key = Registry.CurrentUser.CreateSubKey(@"Software\Alrania\CCRM.TrayApp");
                     }
-                    key.SetValue(Name, Value);
+                    using (key) key.SetValue(Name, Value);
                 }
                 catch
                 {
@@ -69,7 +69,7 @@ namespace CCRMTrayApp
                         /* Assume it hasn't been created so do so now */
                         key = Registry.CurrentUser.CreateSubKey(@"Software\Alrania\CCRM.TrayApp");
                     }
-                    return (int)key.GetValue(Name);
+                    using (key) return (int)key.GetValue(Name);
                 }
                 catch
                 {
@@ -126,7 +126,10 @@ namespace CCRMTrayApp
                 cds.lpData = (Int32)Marshal.StringToHGlobalUni(Message);
                 cds.cbData = (Message.Length) * 2;
 
-                Win32.SendMessage(MainHandle, Win32.WM_COPYDATA, (Int32)this.Handle, VarPtr(cds));
+                GCHandle pinnedCds = GCHandle.Alloc(cds, GCHandleType.Pinned);
+                Win32.SendMessage(MainHandle, Win32.WM_COPYDATA, (Int32)this.Handle, pinnedCds.AddrOfPinnedObject().ToInt32());
+                pinnedCds.Free();
+                Marshal.FreeHGlobal((IntPtr)cds.lpData);
 
             }
         }
@@ -302,7 +305,7 @@ namespace CCRMTrayApp
                             File.WriteAllBytes(temp_fullFileName, fileData);
                             break;
                         }
-                        catch
+                        catch when (File.Exists(temp_fullFileName))
                         {
                             _fileName = FileName + string.Format("({0})", n++);
                             continue;
@@ -331,17 +334,19 @@ namespace CCRMTrayApp
             if (rk == null || rk.GetValue("ProgDir") == null)
             {
                 Log("Online Signature Desktop not found. Ignore file.");
+                rk?.Close();
                 return;
             }
 
             string TempFolder = CreateUniqueTempDirectory();
-            string FullFileName = Path.Combine(TempFolder, Filename);
+            string FullFileName = Path.Combine(TempFolder, Path.GetFileName(Filename));
             File.WriteAllBytes(FullFileName, FileData);
 
             Log("Copy file to: " + FullFileName);
             ProcessStartInfo processStartInfo = new ProcessStartInfo();
             processStartInfo.FileName = "OSDStarter.exe";
             processStartInfo.WorkingDirectory = (string)rk.GetValue("ProgDir");
+            rk.Close();
 
             processStartInfo.Arguments = "\"" + FullFileName + "\"";
             Log("Start process; file name: " + processStartInfo.FileName + ", working directory: " + processStartInfo.WorkingDirectory + ", arguments: " + processStartInfo.Arguments + " ");
@@ -402,8 +407,9 @@ namespace CCRMTrayApp
             request.AddHeader("Authorization", "Bearer " + accessPackage.access_token);
             string jsonBody = JsonConvert.SerializeObject(documentStoreObj);
             request.AddJsonBody(jsonBody);
-            client.Execute(request);
+            var response = client.Execute(request);
             documentStoreObj.fileData = "";
+            if (!response.IsSuccessful) throw new Exception("Upload failed: " + (response.ErrorMessage ?? response.StatusCode.ToString()));
             Log("File uploaded: " + task.FileName);
         }
 
@@ -438,74 +444,81 @@ namespace CCRMTrayApp
             {
                 CCRMTask task = CCRMTasks.AllTasks[i];
 
-                if (!File.Exists(task.FullFileName))
+                try
                 {
-                    /* File not exists, remove from list */
-                    string Directory = Path.GetDirectoryName(task.FullFileName);
-                    Log("File has been removed manually. Remove task: " + task.FileName + " Add Directory for delete: " + Directory);
-                    DeleteDirectories.Add(Directory);
-                    lock (lockAddTask)
+                    if (!File.Exists(task.FullFileName))
                     {
-                        CCRMTasks.RemoveTask(task);
-                        CCRMTasks.Write();
-                    }
-                }
-                else
-                {
-                    bool locked = IsFileLocked(task.FullFileName);
-                    if (!task.HasBeenLocked)
-                    {
-                        /*Has not been locked yet, so check if it has become locked*/
-                        if (locked)
+                        /* File not exists, remove from list */
+                        string Directory = Path.GetDirectoryName(task.FullFileName);
+                        Log("File has been removed manually. Remove task: " + task.FileName + " Add Directory for delete: " + Directory);
+                        DeleteDirectories.Add(Directory);
+                        lock (lockAddTask)
                         {
-                            lock (lockAddTask)
-                            {
-                                task.HasBeenLocked = true;
-                                CCRMTasks.Write();
-                            }
+                            CCRMTasks.RemoveTask(task);
+                            CCRMTasks.Write();
                         }
                     }
                     else
                     {
-                        DateTime LastWriteTime = System.IO.File.GetLastWriteTime(task.FullFileName);
-
-                        bool writeTimeChanged = task.LastWriteTime != LastWriteTime;
-
-                        if (!locked)
+                        bool locked = IsFileLocked(task.FullFileName);
+                        if (!task.HasBeenLocked)
                         {
-                            /* We have been locked and file is not locked anymore*/
-                            if (writeTimeChanged)
+                            /*Has not been locked yet, so check if it has become locked*/
+                            if (locked)
                             {
-                                /* It was the close event, so now save file */
-                                SaveFile(task);
-
-                            }
-                            string Directory = Path.GetDirectoryName(task.FullFileName);
-                            Log("Remove task: " + task.FileName + " Add Directory for delete: " + Directory);
-                            DeleteDirectories.Add(Directory);
-                            lock (lockAddTask)
-                            {
-                                CCRMTasks.RemoveTask(task);
-                                CCRMTasks.Write();
-                            }
-                        }
-                        else if (writeTimeChanged)
-                        {
-                            /* We are locked, but the file is saved, so wait some seconds before updating*/
-                            if ((DateTime.Now - task.LastWriteTime).TotalSeconds > SecondsBeforeSave)
-                            {
-                                SaveFile(task);
-                                /* It was not the close event, so save it and update task with new save time */
                                 lock (lockAddTask)
                                 {
-                                    task.LastWriteTime = LastWriteTime;
+                                    task.HasBeenLocked = true;
                                     CCRMTasks.Write();
                                 }
                             }
                         }
+                        else
+                        {
+                            DateTime LastWriteTime = System.IO.File.GetLastWriteTime(task.FullFileName);
+
+                            bool writeTimeChanged = task.LastWriteTime != LastWriteTime;
+
+                            if (!locked)
+                            {
+                                /* We have been locked and file is not locked anymore*/
+                                if (writeTimeChanged)
+                                {
+                                    /* It was the close event, so now save file */
+                                    SaveFile(task);
+
+                                }
+                                string Directory = Path.GetDirectoryName(task.FullFileName);
+                                Log("Remove task: " + task.FileName + " Add Directory for delete: " + Directory);
+                                DeleteDirectories.Add(Directory);
+                                lock (lockAddTask)
+                                {
+                                    CCRMTasks.RemoveTask(task);
+                                    CCRMTasks.Write();
+                                }
+                            }
+                            else if (writeTimeChanged)
+                            {
+                                /* We are locked, but the file is saved, so wait some seconds before updating*/
+                                if ((DateTime.Now - LastWriteTime).TotalSeconds > SecondsBeforeSave)
+                                {
+                                    SaveFile(task);
+                                    /* It was not the close event, so save it and update task with new save time */
+                                    lock (lockAddTask)
+                                    {
+                                        task.LastWriteTime = LastWriteTime;
+                                        CCRMTasks.Write();
+                                    }
+                                }
+                            }
+                        }
+
+
                     }
-
-
+                }
+                catch (Exception ex)
+                {
+                    Log("Error while handling task: " + task.FileName + ", " + ex.Message);
                 }
             }
             timerHandleTasks.Enabled = true;

@@ -3,9 +3,11 @@
  * Each file in a folder is one document whose id is the file name without extension (any letter
  * case); its document store has the same id. Serves GET api/documents/<id>,
  * GET api/documentstores/<id> and PUT api/documentstores/ on 127.0.0.1, each behind a random
- * bearer token made at start.
+ * bearer token made at start. Changes replaces or adds fields of a document's answers, such as its
+ * name or type.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -23,6 +25,7 @@ namespace CrmApi
 
         public string BaseUrl { get; }
         public string Token { get; } = Guid.NewGuid().ToString("N");
+        public Dictionary<string, JObject> Changes { get; } = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
 
         public CrmApiServer(string folder, int port)
         {
@@ -100,6 +103,7 @@ namespace CrmApi
                 else if (path[1] == "documentstores")
                     answer = new JObject { ["id"] = id, ["type"] = Path.GetExtension(file), ["fileData"] = Convert.ToBase64String(File.ReadAllBytes(file)) };
                 else status = 404;
+                if (answer != null && Changes.TryGetValue(id, out JObject changed)) answer.Merge(changed);
             }
             else status = 404;
 
