@@ -123,7 +123,7 @@ namespace CCRMTrayApp
 			string OutPath = Path.Combine(TrayPath, "tasks.xml");
 
 
-			using (System.Xml.XmlWriter xml = System.Xml.XmlWriter.Create(System.IO.Path.Combine(OutPath), XmlSettings))
+			using (XmlWriter xml = XmlWriter.Create(OutPath, XmlSettings))
 			{
 				xml.WriteStartElement("Tasks");
 

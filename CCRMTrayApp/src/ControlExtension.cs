@@ -18,8 +18,8 @@ namespace CCRMTrayApp
             {
                 // Assumes the parent of a TabPage is a TabControl; any other parent makes this
                 // cast throw.
-                TabControl tabControl = (TabControl)(control.Parent.Parent);
-                tabControl.SelectedTab = (TabPage)(control.Parent);
+                TabControl tabControl = (TabControl)control.Parent.Parent;
+                tabControl.SelectedTab = (TabPage)control.Parent;
             }
 
             control.Show();

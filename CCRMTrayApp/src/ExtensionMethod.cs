@@ -19,7 +19,7 @@ namespace CCRMTrayApp
 
         public static string ToN2Shortened(this Double? value)
         {
-            if ((value == null))
+            if (value == null)
             {
                 return null;
             }

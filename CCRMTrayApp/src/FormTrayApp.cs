@@ -122,9 +122,9 @@ namespace CCRMTrayApp
             if (MainHandle != 0)
             {
                 COPYDATASTRUCT cds;
-                cds.dwData = (Int32)0;
+                cds.dwData = 0;
                 cds.lpData = (Int32)Marshal.StringToHGlobalUni(Message);
-                cds.cbData = (Message.Length) * 2;
+                cds.cbData = Message.Length * 2;
 
                 GCHandle pinnedCds = GCHandle.Alloc(cds, GCHandleType.Pinned);
                 Win32.SendMessage(MainHandle, Win32.WM_COPYDATA, (Int32)this.Handle, pinnedCds.AddrOfPinnedObject().ToInt32());
@@ -240,8 +240,7 @@ namespace CCRMTrayApp
 
             if (signFile)
             {
-                string Type = (string)documentStoreObj.type;
-                addToOSD((string)documentObj.name, Type, fileData);
+                addToOSD((string)documentObj.name, (string)documentStoreObj.type, fileData);
             }
             else
             {

@@ -28,7 +28,7 @@ namespace CCRMTrayApp
             if (p != -1)
             {
                 int end = str.IndexOf(";", p + 1);
-                if ((end == -1)) end = str.Length - 1;
+                if (end == -1) end = str.Length - 1;
 
                 ret = str.Remove(p, end - p + 1);
             }
@@ -51,7 +51,7 @@ namespace CCRMTrayApp
             {
                 p = p + Tag.Length + 1;
                 int end = str.IndexOf("&", p);
-                if ((end == -1)) end = str.Length;
+                if (end == -1) end = str.Length;
 
                 return str.Substring(p, end - p);
             }
@@ -74,7 +74,7 @@ namespace CCRMTrayApp
             if (p != -1)
             {
                 int end = str.IndexOf("&", p + 1);
-                if ((end == -1)) end = str.Length;
+                if (end == -1) end = str.Length;
 
                 ret = str.Remove(p, end - p).Insert(p, Tag + "=" + Value);
             }
@@ -122,11 +122,9 @@ namespace CCRMTrayApp
 
         public static bool ContainsAny(this string str, StringComparison Comparison = StringComparison.OrdinalIgnoreCase, params string[] Masks)
         {
-			string ret = str;
-
 			foreach (string mask in Masks)
 			{
-				if (ret.IndexOf(mask, Comparison) != -1)
+				if (str.IndexOf(mask, Comparison) != -1)
                 {
 					return true;
 				}
