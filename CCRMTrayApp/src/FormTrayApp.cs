@@ -139,9 +139,9 @@ namespace CCRMTrayApp
             switch (m.Msg)
             {
                 case Win32.WM_COPYDATA:
-                    COPYDATASTRUCT mystr = (COPYDATASTRUCT)m.GetLParam(typeof(COPYDATASTRUCT));
-                    Byte[] data = new Byte[mystr.cbData];
-                    Marshal.Copy((IntPtr)mystr.lpData, data, 0, mystr.cbData);
+                    COPYDATASTRUCT cds = (COPYDATASTRUCT)m.GetLParam(typeof(COPYDATASTRUCT));
+                    Byte[] data = new Byte[cds.cbData];
+                    Marshal.Copy((IntPtr)cds.lpData, data, 0, cds.cbData);
                     string strData = Encoding.Unicode.GetString(data);
                     this.BeginInvoke(new MethodInvoker(() => DoParseCommand(strData)));
                     break;

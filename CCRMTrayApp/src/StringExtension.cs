@@ -136,9 +136,9 @@ namespace CCRMTrayApp
 		/// Needs a whole-string match that ignores case, unlike ContainsAny, which looks for
 		/// substrings.
 		/// </summary>
-		public static bool HasAnyKeyword(this string str, params string[] Symbols)
+		public static bool HasAnyKeyword(this string str, params string[] Keywords)
 		{
-			foreach (string keyword in Symbols)
+			foreach (string keyword in Keywords)
 			{
 				if (string.Compare(str, keyword, StringComparison.OrdinalIgnoreCase) == 0)
 				{
